@@ -426,9 +426,8 @@ namespace Encryption
 
             buffXr ^= p[N + 1]; //N+1 is the last index of P-Arr.
 
-            uint ret = buffXl;
             xl = buffXr;
-            xr = ret;
+            xr = buffXl;
         }
 
         /// <summary>
@@ -450,9 +449,8 @@ namespace Encryption
 
             buffXr ^= p[0];
 
-            uint ret = buffXl;
             xl = buffXr;
-            xr = ret;
+            xr = buffXl;
         }
 
         /// <summary>
